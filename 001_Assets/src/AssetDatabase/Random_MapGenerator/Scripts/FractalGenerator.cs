@@ -1,0 +1,7 @@
+[System.Serializable]
+public enum FeatureType
+{
+    Mountains,
+    Hills,
+    Plateaus
+}

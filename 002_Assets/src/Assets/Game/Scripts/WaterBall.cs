@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class WaterBall : MonoBehaviour {
+
+	void OnTriggerEnter (Collider other) {
+	this.gameObject.active=false;
+	}
+	
+}

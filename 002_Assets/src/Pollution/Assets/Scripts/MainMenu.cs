@@ -1,0 +1,21 @@
+using UnityEngine;
+
+	public class MainMenu : MonoBehaviour 
+	{
+		public string GameIdentification = "Game";
+		
+		void Start()
+		{
+			
+		}
+		
+		void Update()
+		{
+			
+					
+		}
+		
+		
+
+		
+	}

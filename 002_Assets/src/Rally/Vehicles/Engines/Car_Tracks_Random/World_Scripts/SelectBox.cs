@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SelectBox : MonoBehaviour
+{
+    void OnPreRender()
+    {
+        GL.wireframe = true;
+
+    }
+}
