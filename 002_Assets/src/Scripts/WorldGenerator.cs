@@ -35,7 +35,7 @@ public class SourceObject
 	public System.Collections.Generic.List<RoadPoint>  CellTracks=new System.Collections.Generic.List<RoadPoint>();
 }
 
-public class Region
+public partial class Region
 {
 	public int Type;
 	public int Used;

@@ -2843,7 +2843,7 @@ public class WorldGenerator:MonoBehaviour
 	}
 }
 
-public class Region
+public partial class Region
 {
 	public int x=-1;
 	public int z=-1;
