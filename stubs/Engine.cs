@@ -155,7 +155,7 @@ namespace UnityEngine
             if (Engine.inFrame) Engine.pendingLevel = name;
             else Engine.Load(name);
         }
-        public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
+        public static void Quit() { if (!quitRequested) Debug.Log("Application.Quit"); quitRequested = true; }
     }
 
     public static class Debug
