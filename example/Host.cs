@@ -100,7 +100,7 @@ public static class Host
     // "enter TRIGGER NAME": the collider of NAME enters the trigger object.
     static void Trigger(string[] w, string message)
     {
-        GameObject trigger = Need(w[1]), other = Need(w[2]);
+        GameObject trigger = Need(w[1]), other = Need(string.Join(" ", w, 2, w.Length - 2));
         if (trigger == null || other == null) return;
         trigger.SendMessage(message, other.GetComponent<Collider>());
     }

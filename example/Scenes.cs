@@ -7,6 +7,7 @@ public static partial class Scenes
     public static void Build(string level)
     {
         if (level == "_MainMenu" || level == "_MenuDemo") MainMenu();
+        else if (IsLevel(level)) Level();
         else Console.WriteLine("no scene " + level);
     }
 

@@ -20,9 +20,38 @@ static class Play
         TextControl.IsLevelSelected = 0;
         TextControl.MissionIndex = 1;
         TouchControl.LastTouch = System.DateTime.MinValue;
+        TriggerEnter.FramesInCorrectPosition = 0;
+        CopCar.Cars.Clear();
+        CopCar.WantedLevel = -1;
+        CopCar.NearestCop = 10000;
         if (prefs != null) prefs();
         Program.Start();
     }
+
+    // The level scene as the menu loads it; setup may change the scene's mission before its scripts start.
+    public static MissionControl Level(System.Action prefs = null, System.Action<MissionControl> setup = null)
+    {
+        Start(prefs);
+        Application.LoadLevel("Game1Level1");
+        MissionControl mc = Get<MissionControl>("_Main");
+        if (setup != null) setup(mc);
+        Host.Frames(8);   // Start, and the GUI objects found after 0.2 s
+        return mc;
+    }
+
+    public static void Seconds(float s) { Host.Frames((int)System.Math.Round(s / Host.FrameTime)); }
+
+    // What the game printed while the action ran.
+    public static string Log(System.Action action)
+    {
+        System.IO.TextWriter old = System.Console.Out;
+        System.IO.StringWriter w = new System.IO.StringWriter();
+        System.Console.SetOut(w);
+        try { action(); } finally { System.Console.SetOut(old); }
+        return w.ToString();
+    }
+
+    public static string Screen() { return string.Join("\n", GUI.Drawn); }
 
     public static void Do(params string[] lines) { foreach (string l in lines) Host.Run(l); }
     public static GameObject Find(string name) { return GameObject.Find(name); }

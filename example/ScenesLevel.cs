@@ -1,0 +1,65 @@
+// The level scene "Game<M>Level<L>", built in code: the mission's objects that the scripts look up.
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+public static partial class Scenes
+{
+    static bool IsLevel(string level) { return Regex.IsMatch(level, @"^Game\d+Level\d+$"); }
+
+    static GameObject Pad(string name, float x, float y)
+    {
+        GameObject go = Make(name, new Vector3(x, y, 0), typeof(GUITexture), typeof(Joystick));
+        go.GetComponent<GUITexture>().pixelInset = new Rect(-40, -40, 80, 80);
+        return go;
+    }
+
+    static GameObject Checkpoint(string name, Vector3 position, int step, int function, string text)
+    {
+        GameObject go = Make(name, position, typeof(MeshRenderer), typeof(BoxCollider), typeof(TriggerEnter));
+        go.GetComponent<BoxCollider>().isTrigger = true;
+        TriggerEnter t = go.GetComponent<TriggerEnter>();
+        t.Step = step; t.Function = function; t.Text = text; t.AllowedRadius = 3;
+        t.RedMaterial = new Material("CheckpointRed"); t.GreenMaterial = new Material("CheckpointGreen");
+        return go;
+    }
+
+    static void Level()
+    {
+        MissionControl mc = Make("_Main", Vector3.zero, typeof(MissionControl)).GetComponent<MissionControl>();
+        mc.MissionDescription = "Pick up the parcel and drive to the checkpoints";
+        mc.TimeLimit = 300; mc.MissionRequiredValue = 1; mc.MissionAllowedNegativeValue = 2;
+        mc.IsHealthUsed = true; mc.EnemyHealthX = 100;
+        mc.Checkpoints = new[] {
+            Checkpoint("Checkpoint1", new Vector3(0, 0, 50), 1, 1, "Now drive to the finish"),
+            Checkpoint("Checkpoint2", new Vector3(0, 0, 100), 2, 0, "Finish") };
+
+        GameObject cam = Make("_MainCamera", new Vector3(0, 3, -8), typeof(Camera), typeof(EVP.VehicleCameraController));
+        cam.tag = "MainCamera";
+        Make("CamR2", new Vector3(-10, 4, 30), typeof(Camera)).GetComponent<Camera>().enabled = false;
+        Make("CamC1", new Vector3(10, 4, 70), typeof(Camera)).GetComponent<Camera>().enabled = false;
+        Make("_Directional Light", new Vector3(0, 50, 0), typeof(Light));
+
+        GameObject player = Make("Player", Vector3.zero, typeof(BoxCollider), typeof(Rigidbody), typeof(VehicleTrigger),
+            typeof(ObjectToMissionControl), typeof(PlayerDamage), typeof(EVP.VehicleViewConfig), typeof(EVP.VehicleController));
+        player.tag = "Player";
+        player.GetComponent<BoxCollider>().size = new Vector3(2, 1.5f, 4.5f);
+        player.GetComponent<VehicleTrigger>().IsPlayer = 1;
+        Make("Collider Base", Vector3.zero, typeof(BoxCollider)).transform.parent = player.transform;
+        Make("Driver View", new Vector3(0, 1.2f, 0.3f)).transform.parent = player.transform;
+
+        foreach (string gui in new[] { "_Time", "_TouchPadHealth", "_Target" }) Make(gui, new Vector3(0.5f, 0.95f, 0), typeof(GUITexture));
+        Pad("_TouchPadBack", 0.05f, 0.92f);
+        Pad("_TouchPadCamera", 0.95f, 0.92f);
+        Pad("_TouchPadOrbitCam", 0.5f, 0.5f);
+
+        Make("Bonus", new Vector3(5, 0, 20), typeof(MeshRenderer), typeof(BoxCollider), typeof(TouchBonus));
+        Make("Cone", new Vector3(-5, 0, 20), typeof(MeshRenderer), typeof(BoxCollider), typeof(NegativeHit));
+        Make("Enemy1", new Vector3(20, 0, 40), typeof(BoxCollider), typeof(EnemyDamage)).tag = "Enemy";
+        Make("Enemy2", new Vector3(24, 0, 40), typeof(BoxCollider), typeof(EnemyDamage)).tag = "Enemy";
+        GameObject fire = Make("Fire", new Vector3(10, 0, 60), typeof(BoxCollider), typeof(ParticleSystem), typeof(WaterFire));
+        fire.GetComponent<BoxCollider>().isTrigger = true;
+        fire.GetComponent<ParticleSystem>().startSize = 0.1f;
+        Make("WaterBall", new Vector3(10, 2, 55), typeof(BoxCollider), typeof(WaterBall));
+        Make("BusHybrid", new Vector3(0, 0, -30), typeof(BoxCollider), typeof(Rigidbody));
+    }
+}
