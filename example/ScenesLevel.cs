@@ -61,5 +61,19 @@ public static partial class Scenes
         fire.GetComponent<ParticleSystem>().startSize = 0.1f;
         Make("WaterBall", new Vector3(10, 2, 55), typeof(BoxCollider), typeof(WaterBall));
         Make("BusHybrid", new Vector3(0, 0, -30), typeof(BoxCollider), typeof(Rigidbody));
+
+        GameObject building = Make("Building", new Vector3(0, 0, 300), typeof(LevelOfDetail));
+        foreach (string floor in new[] { "Floor1", "Floor2" })
+        {
+            GameObject part = Make(floor, new Vector3(0, 0, 300), typeof(MeshFilter), typeof(MeshRenderer));
+            part.GetComponent<MeshFilter>().mesh = new Mesh();
+            part.transform.parent = building.transform;
+        }
+        Make("MirrorCamera", new Vector3(0, 1.5f, 1), typeof(Camera), typeof(InvertCamera)).transform.parent = player.transform;
+        Make("SelectCamera", new Vector3(0, 50, 0), typeof(Camera), typeof(SelectBox));
+        GameObject parking = Make("ParkingTrigger", new Vector3(15, 0, 80), typeof(MeshRenderer), typeof(BoxCollider), typeof(OnTriggerEnterJS));
+        parking.GetComponent<BoxCollider>().isTrigger = true;
+        parking.GetComponent<OnTriggerEnterJS>().RedMaterial = new Material("TriggerRed");
+        parking.GetComponent<OnTriggerEnterJS>().GreenMaterial = new Material("TriggerGreen");
     }
 }
