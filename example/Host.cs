@@ -78,12 +78,18 @@ public static class Host
         Input.AddTouch(new Vector2(p.x, p.y), TouchPhase.Began);
     }
 
+    // "move NAME x y z [yaw]": the name may hold spaces, the numbers close the line.
     static void Move(string[] w)
     {
-        GameObject go = Need(w[1]);
+        int n = 0;
+        float v;
+        while (n < 4 && n < w.Length - 2 && float.TryParse(w[w.Length - 1 - n], NumberStyles.Float, CultureInfo.InvariantCulture, out v)) n++;
+        if (n < 3) { Console.WriteLine("move NAME x y z [yaw]"); return; }
+        int i = w.Length - n;
+        GameObject go = Need(string.Join(" ", w, 1, i - 1));
         if (go == null) return;
-        go.transform.position = new Vector3(F(w[2]), F(w[3]), F(w[4]));
-        if (w.Length > 5) go.transform.rotation = Quaternion.Euler(0, F(w[5]), 0);
+        go.transform.position = new Vector3(F(w[i]), F(w[i + 1]), F(w[i + 2]));
+        if (n == 4) go.transform.rotation = Quaternion.Euler(0, F(w[i + 3]), 0);
     }
 
     // A contact between a and b at a speed: each gets OnCollisionEnter with the other.

@@ -23,8 +23,22 @@ public static partial class Scenes
         return go;
     }
 
+    // The city: roads first (RoadManager clears its lists in Start), then the world that fills them.
+    static void City()
+    {
+        Make("_Roads", Vector3.zero, typeof(RoadManager));
+        Make("_Scene", Vector3.zero);
+        Make("Cam Target", new Vector3(150, 0, 50));
+        Make("_StartLocation", new Vector3(150, 2, 40));
+        WorldGenerator world = Make("_World", Vector3.zero, typeof(WorldGenerator)).GetComponent<WorldGenerator>();
+        world.WorldFileName = "City";
+        Engine.Register("Prefabs/baum ld5 mobile", Make("baum ld5 mobile", Vector3.zero, typeof(MeshRenderer)));
+        Engine.Register("Prefabs/Garbage", Make("Garbage", Vector3.zero, typeof(MeshRenderer)));
+    }
+
     static void Level()
     {
+        City();
         MissionControl mc = Make("_Main", Vector3.zero, typeof(MissionControl)).GetComponent<MissionControl>();
         mc.MissionDescription = "Pick up the parcel and drive to the checkpoints";
         mc.TimeLimit = 300; mc.MissionRequiredValue = 1; mc.MissionAllowedNegativeValue = 2;

@@ -39,6 +39,20 @@ static class Play
         return mc;
     }
 
+    // A copy of the game's Assets/Resources in a new folder, for jobs that write files.
+    public static string CopyOfAssets()
+    {
+        string from = System.IO.Path.Combine(Application.dataPath, "Resources");
+        string to = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dutydriver-" + System.Guid.NewGuid().ToString("N"));
+        foreach (string f in System.IO.Directory.GetFiles(from, "*", System.IO.SearchOption.AllDirectories))
+        {
+            string target = System.IO.Path.Combine(to, "Resources", System.IO.Path.GetRelativePath(from, f));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+            System.IO.File.Copy(f, target);
+        }
+        return to;
+    }
+
     public static void Seconds(float s) { Host.Frames((int)System.Math.Round(s / Host.FrameTime)); }
 
     // What the game printed while the action ran.

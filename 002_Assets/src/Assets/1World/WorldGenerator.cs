@@ -1267,7 +1267,7 @@ public class WorldGenerator:MonoBehaviour
 		Debug.Log (MainCamera.transform.position);
 		if (WorldName!=string.Empty)
 		{
-			string FileName=Application.dataPath+"\\Resources\\Maps\\"+WorldName+"_pos.txt";
+			string FileName=Application.dataPath+"/Resources/Maps/"+WorldName+"_pos.txt";
 			StreamWriter sw=new StreamWriter(FileName);
 			Debug.Log ("-SavePosition :"+FileName);
 			sw.WriteLine (GameObject.Find("Cam Target").transform.position.x);
@@ -2744,7 +2744,7 @@ public class WorldGenerator:MonoBehaviour
 			subZ=descriptor/100;
 			CellIndex=CellIndex/10000;
 		}
-		
+		LoadCellSourceByIndex(CellIndex);
 		
 		if (CellSource[CellIndex].CellTracks==null) 
 		{

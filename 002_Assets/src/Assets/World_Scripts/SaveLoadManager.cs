@@ -22,7 +22,7 @@ public static class SaveLoadManager
 
 	public static void SaveWorld(WorldGenerator world, string WorldName)
     {
-        string destination = Application.dataPath + @"\Resources\Maps\" + WorldName + "_bin.txt";
+        string destination = Application.dataPath + "/Resources/Maps/" + WorldName + "_bin.txt";
 
         Debug.Log("World binary saved to " + destination);
 
