@@ -128,7 +128,7 @@ public static class Host
             foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
                 object v = f.GetValue(c);
-                if (v is Array) v = "[" + ((Array)v).Length + "]";
+                if (v is System.Collections.ICollection) v = "[" + ((System.Collections.ICollection)v).Count + "]";
                 Console.WriteLine("    " + f.Name + " = " + v);
             }
         }

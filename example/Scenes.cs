@@ -8,6 +8,7 @@ public static partial class Scenes
     {
         if (level == "_MainMenu" || level == "_MenuDemo") MainMenu();
         else if (IsLevel(level)) Level();
+        else if (level == "_Track") Track();
         else Console.WriteLine("no scene " + level);
     }
 

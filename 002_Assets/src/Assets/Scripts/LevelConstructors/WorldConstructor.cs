@@ -286,6 +286,7 @@ public class WorldConstructor : MonoBehaviour
                         else if (itemInfo[0] == "roadpoint")
                         {
                             int t = int.Parse(itemInfo[1]);
+                            CellTracks.Add(new RoadPoint(t, new Vector3(float.Parse(itemInfo[2]), float.Parse(itemInfo[3]), float.Parse(itemInfo[4])), new Vector3(float.Parse(itemInfo[5]), float.Parse(itemInfo[6]), float.Parse(itemInfo[7]))));
                         }
                     }
                 }
@@ -845,6 +846,7 @@ public class WorldConstructor : MonoBehaviour
 
             // RESORT ROAD CENTER POINTS!!!
 
+            rm.InitialTrackPos = InitialTrackPos;
             Vector3 search_pos = rm.InitialTrackPos;
             Debug.Log("Start search pos = " + rm.InitialTrackPos + "!");
             int TheGreatestNumberOfIteration = 0;
