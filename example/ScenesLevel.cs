@@ -74,7 +74,6 @@ public static partial class Scenes
         fire.GetComponent<BoxCollider>().isTrigger = true;
         fire.GetComponent<ParticleSystem>().startSize = 0.1f;
         Make("WaterBall", new Vector3(10, 2, 55), typeof(BoxCollider), typeof(WaterBall));
-        Make("BusHybrid", new Vector3(0, 0, -30), typeof(BoxCollider), typeof(Rigidbody));
 
         GameObject building = Make("Building", new Vector3(0, 0, 300), typeof(LevelOfDetail));
         foreach (string floor in new[] { "Floor1", "Floor2" })
@@ -89,5 +88,6 @@ public static partial class Scenes
         parking.GetComponent<BoxCollider>().isTrigger = true;
         parking.GetComponent<OnTriggerEnterJS>().RedMaterial = new Material("TriggerRed");
         parking.GetComponent<OnTriggerEnterJS>().GreenMaterial = new Material("TriggerGreen");
+        Traffic(player);
     }
 }

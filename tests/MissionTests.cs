@@ -148,6 +148,7 @@ public class MissionTests
         string log = Play.Log(() => mc.OnCheckpoint(0, "Repaired", 21, false));
         Assert.Equal(60f, mc.Health);
         Assert.Contains("Show Video Ad", log);
+        new GameObject("BusHybrid").AddComponent<Rigidbody>();   // the bus of the bus missions
         mc.OnCheckpoint(0, "Back to the depot", 23, false);
         Assert.Equal(new Vector3(2270, 27, 691), Play.Pos("BusHybrid"));
     }

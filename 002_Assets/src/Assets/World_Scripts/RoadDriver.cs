@@ -33,7 +33,7 @@ public class RoadDriver : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        PosIndex = WorldRoadManager.NextPoint[PosIndex];
+        PosIndex = WorldRoadManager.NextPointIndex[PosIndex * 4];
         Vector3 NewDest = WorldRoadManager.PointsFrom[PosIndex];
         transform.position = NewDest;
     }
