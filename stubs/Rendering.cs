@@ -180,7 +180,6 @@ namespace UnityEngine
         public Vector3 size { get; set; } = new Vector3(1000, 600, 1000);
         public int heightmapWidth { get { return heights.GetLength(1); } }
         public int heightmapHeight { get { return heights.GetLength(0); } }
-        public void SetHeights(int xBase, int yBase, float[,] values) { heights = (float[,])values.Clone(); }
         public float[,] GetHeights(int xBase, int yBase, int width, int height)
         {
             float[,] r = new float[height, width];

@@ -60,8 +60,8 @@ public class TrackTests
     {
         string log = Play.Log(() => Track());
         Assert.Contains("Objects under _World transform must be called: 'Tile (name_of_tile)'", log);
-        Assert.Equal(0, Tile("Tile without a name").childCount);
-        Assert.Equal(0, Tile("Tile (rand;grass)").childCount);
+        Assert.Single(Tile("Tile without a name").GetComponentsInChildren<Transform>());   // no parts
+        Assert.Single(Tile("Tile (rand;grass)").GetComponentsInChildren<Transform>());
         Assert.Equal(1, Parts("Tile (rand;grass;1730;6)", "WorldElementMat4"));
         Mesh big = Part("Tile (big;houses;1950)", "WorldElementMat8").GetComponent<MeshFilter>().mesh;
         float minX = float.MaxValue, maxX = float.MinValue;
