@@ -36,7 +36,8 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Live())
                 if (b.started && Runs(b)) b.Call("Update");
             foreach (Routine r in routines.ToArray())
-                if (!r.owner.destroyed && Time.time >= r.until) Step(r);
+                if (r.owner.destroyed) routines.Remove(r);
+                else if (Time.time >= r.until) Step(r);
             foreach (MonoBehaviour b in Live())
                 if (Runs(b)) b.Call("OnGUI");
             foreach (MonoBehaviour b in Live())
