@@ -24,7 +24,6 @@ public static class Host
         string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return;
         string rest = line.Trim().Substring(w[0].Length).Trim();
-        GameObject go = w.Length > 1 ? GameObject.Find(rest) : null;
         switch (w[0])
         {
             case "frames": Frames(int.Parse(rest)); return;
