@@ -120,6 +120,8 @@ public static class Host
         if (r != null) Console.WriteLine("  renderer enabled " + r.enabled + " material " + (r.sharedMaterial == null ? "none" : r.sharedMaterial.name + " " + r.sharedMaterial.color));
         TextMesh tm = go.GetComponent<TextMesh>();
         if (tm != null) Console.WriteLine("  text \"" + tm.text + "\"");
+        MeshFilter mf = go.GetComponent<MeshFilter>();
+        if (mf != null && mf.mesh.vertices.Length > 1) Console.WriteLine("  mesh " + mf.mesh.vertices.Length + " vertices, first side " + mf.mesh.vertices[0] + " -> " + mf.mesh.vertices[1]);
         foreach (Component c in go.GetComponents<Component>())
         {
             if (c is Transform || c is Renderer || c is TextMesh) continue;

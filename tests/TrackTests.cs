@@ -67,6 +67,7 @@ public class TrackTests
         float minX = float.MaxValue, maxX = float.MinValue;
         foreach (Vector3 v in big.vertices) { minX = System.Math.Min(minX, v.x); maxX = System.Math.Max(maxX, v.x); }
         Assert.Equal(450f, maxX - minX, 2);   // 250 m on each side: 0.05..0.95 of 500 m
+        Assert.Equal(new Vector3(200, 0, 0), big.vertices[1] - big.vertices[0]);   // turned 90°: the first side runs along x, not z
     }
 
     [Fact]

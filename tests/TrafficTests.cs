@@ -120,11 +120,16 @@ public class TrafficTests
         Assert.True(Play.Get<GUITexture>("_Wanted").enabled);
 
         Play.Level(Prefs);
+        Play.Seconds(6);   // past the 5 s in which a CopCar finds "Player" itself
         GameObject patrol = Traffic().Cars[CarIndex("CopPatrol")];
         VehicleTrigger.LastCrashPos = patrol.transform.position;
-        Host.Frames(1);
+        string log = Play.Log(() => Host.Frames(3));
         Assert.False(patrol.activeInHierarchy);
         Assert.Equal(1, CopCar.WantedLevel);
+        CopCar chaser = CopCar.Cars.FindLast(c => c.name.StartsWith("CopCar "));
+        Assert.DoesNotContain("Exception", log);
+        Assert.True(chaser.target.throttleInput > 0);
+        Assert.True(chaser.target.steerInput * chaser.transform.InverseTransformPoint(Play.Pos("Player")).x > 0);   // turns toward the player
     }
 
     [Fact]

@@ -934,7 +934,7 @@ public class TileGenerator : MonoBehaviour
                             GameObject newCar = Instantiate(Resources.Load("Prefabs/CopCarB1 CollisionBoxUpdateSmallerAxle"), pos, rot) as GameObject;
                             newCar.GetComponent<CopCar>().VehicleIndex = CopCar.Cars.Count;
                             newCar.GetComponent<CopCar>().Mode = 2;
-                            newCar.GetComponent<CopCar>().targetVehicle = GameObject.Find("BusHybrid");
+                            newCar.GetComponent<CopCar>().targetVehicle = player;
                             newCar.GetComponent<CopCar>().MaxSpeed = MaxCopsSpeed;
                             CopCar.SetWantedLevel(1);
                             CopCar.Cars.Add(newCar.GetComponent<CopCar>());

@@ -89,6 +89,9 @@ public class RoadManager : MonoBehaviour
 
             int PointsCount = int.Parse(sr.ReadLine());
 
+            if (PointsFrom.Count > 0 && PointsCount != PointsFrom.Count)
+                LoadFromCache = 0;   // another world's road points: link them below
+
             UnityEngine.Debug.Log("Loading points from resources=" + FileName + " Points=" + PointsCount);
 
             NextPointIndex = new int[PointsCount * 4];
@@ -104,7 +107,8 @@ public class RoadManager : MonoBehaviour
             }
             sr.Close();
 
-            return;
+            if (LoadFromCache == 1)
+                return;
         }
 
         UnityEngine.Debug.LogError("RoadManager::Create new road points -> Points=" + PointsFrom.Count + " Time: " + Time.timeSinceLevelLoad + " s");

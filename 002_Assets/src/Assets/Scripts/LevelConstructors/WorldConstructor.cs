@@ -781,7 +781,7 @@ public class WorldConstructor : MonoBehaviour
                             p1 = new Vector3(wall.position.x - XSize, wall.position.y, wall.position.z + ZSize);
                             p2 = new Vector3(wall.position.x + XSize, wall.position.y, wall.position.z + ZSize);
                             p3 = new Vector3(wall.position.x + XSize, wall.position.y, wall.position.z - ZSize);
-                            int deg = (int)wall.eulerAngles.y;
+                            int deg = Mathf.RoundToInt(wall.eulerAngles.y);
                             if (deg == 90)
                             {
                                 p3 = new Vector3(wall.position.x - XSize, wall.position.y, wall.position.z - ZSize);
