@@ -183,7 +183,7 @@ namespace UnityEngine
         public static float dpi { get { return 96; } }
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum DeviceType { Desktop }
 
     public static class SystemInfo
     {

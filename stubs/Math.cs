@@ -115,7 +115,6 @@ namespace UnityEngine
             Vector3 t = 2 * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-        public override string ToString() { return eulerAngles.ToString(); }
     }
 
     public struct Matrix4x4
@@ -146,12 +145,6 @@ namespace UnityEngine
             r[2, 2] = (far + near) / (near - far); r[2, 3] = 2 * far * near / (near - far);
             r[3, 2] = -1;
             return r;
-        }
-        public override string ToString()
-        {
-            string s = "";
-            for (int i = 0; i < 4; i++) s += this[i, 0].ToString("F5") + "\t" + this[i, 1].ToString("F5") + "\t" + this[i, 2].ToString("F5") + "\t" + this[i, 3].ToString("F5") + "\n";
-            return s;
         }
     }
 

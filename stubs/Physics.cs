@@ -39,7 +39,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public Vector3 position { get { return transform.position; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public Vector3 centerOfMass { get; set; }
+        public Vector3 centerOfMass { get; }
         public float mass { get; set; } = 1;
         public float drag { get; set; }
         public bool isKinematic { get; set; }

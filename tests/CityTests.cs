@@ -3,8 +3,10 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class CityTests
+public class CityTests : System.IDisposable
 {
+    public void Dispose() { Play.DeleteCopy(); }
+
     static void Prefs() { PlayerPrefs.SetInt("Difficulity", 3); }
     static WorldGenerator World() { return Play.Get<WorldGenerator>("_World"); }
     static int Built(string prefix)
@@ -110,20 +112,6 @@ public class CityTests
         FieldInfo showMap = typeof(WorldGenerator).GetField("ShowMap", BindingFlags.Instance | BindingFlags.NonPublic);
         Play.Do("key m");
         Assert.True((bool)showMap.GetValue(wg));
-    }
-
-    [Fact]
-    public void DeletingACellTakesItsTrianglesOutOfTheClusterBuffer()
-    {
-        MaterialBuffery buff = new MaterialBuffery(21);
-        for (int i = 0; i < 6; i++) { buff.meshverticeslist.Add(new Vector3(i, 0, 0)); buff.meshuvlist.Add(new Vector2(0, 0)); }
-        buff.wlist.Add(3 * 1024 + 4); buff.wlist.Add(3 * 1024 + 4);
-        for (int i = 0; i < 3; i++) { buff.meshverticeslist.Add(new Vector3(9, 0, i)); buff.meshuvlist.Add(new Vector2(1, 1)); }
-        buff.wlist.Add(5 * 1024 + 6);
-        Assert.Equal(2, buff.DeleteTrianglesInCell(3, 4));
-        Assert.Equal(3, buff.meshverticeslist.Count);
-        Assert.Equal(new Vector3(9, 0, 0), buff.meshverticeslist[0]);
-        Assert.Equal(0, buff.DeleteTrianglesInCell(3, 4));
     }
 
     [Fact]

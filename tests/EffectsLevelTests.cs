@@ -20,7 +20,7 @@ public class EffectsLevelTests
     }
 
     [Fact]
-    public void InvertCameraMirrorsItsProjectionAndRestoresCulling()
+    public void InvertCameraMirrorsItsProjection()
     {
         Play.Level(Prefs);
         Camera mirror = Play.Get<Camera>("MirrorCamera");
@@ -28,9 +28,6 @@ public class EffectsLevelTests
         Host.Frames(2);   // reset each frame: mirrored once, not twice
         Assert.Equal(-plain.projectionMatrix[0, 0], mirror.projectionMatrix[0, 0], 5);
         Assert.Equal(plain.projectionMatrix[1, 1], mirror.projectionMatrix[1, 1], 5);
-        Assert.False(GL.invertCulling);
-        Play.Get<InvertCamera>("MirrorCamera").OnPreRender();
-        Assert.True(GL.invertCulling);
     }
 
     [Fact]

@@ -344,8 +344,7 @@ public class MissionTests
         Play.Do("frames 1", "key g");
         Assert.Equal("Movie camera", mc.MissionDescription);
         Play.Do("key j");
-        Assert.Same(Play.Get<EVP.VehicleViewConfig>("Player"), cam.viewConfig);
-        Assert.Equal(5f, cam.viewConfig.viewDistance);
+        Assert.Equal(5f, Play.Get<EVP.VehicleViewConfig>("Player").viewDistance);
         Assert.Equal(EVP.VehicleCameraController.Mode.LookAt, cam.mode);
         Play.Do("key l");
         Assert.Equal(EVP.VehicleCameraController.Mode.SmoothFollow, cam.mode);

@@ -39,7 +39,9 @@ static class Play
         return mc;
     }
 
-    // A copy of the game's Assets/Resources in a new folder, for jobs that write files.
+    static string copy;
+
+    // A copy of the game's Assets/Resources in a new folder, for jobs that write files; DeleteCopy removes it.
     public static string CopyOfAssets()
     {
         string from = System.IO.Path.Combine(Application.dataPath, "Resources");
@@ -50,7 +52,13 @@ static class Play
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
             System.IO.File.Copy(f, target);
         }
-        return to;
+        return copy = to;
+    }
+
+    public static void DeleteCopy()
+    {
+        if (copy != null) System.IO.Directory.Delete(copy, true);
+        copy = null;
     }
 
     public static void Seconds(float s) { Host.Frames((int)System.Math.Round(s / Host.FrameTime)); }

@@ -2,8 +2,10 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class TrackTests
+public class TrackTests : System.IDisposable
 {
+    public void Dispose() { Play.DeleteCopy(); }
+
     // The track scene as the host builds it; setup may change it before its scripts start.
     static WorldConstructor Track(System.Action<WorldConstructor> setup = null)
     {

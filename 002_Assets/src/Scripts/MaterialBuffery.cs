@@ -8,7 +8,6 @@ public class MaterialBuffery
 	public const int MaxMaterials = 128;
 	public static int[] PolyCount = new int[MaxMaterials];
 	public static int[] MakeColliders = new int[MaxMaterials];
-	public static int[] WrappingModes = new int[MaxMaterials];
 	public static string[] MaterialPaths = new string[MaxMaterials];
 
 	public int MaterialIndex;
@@ -26,7 +25,6 @@ public class MaterialBuffery
 	{
 		MaterialIndex = materialIndex;
 		MakeColliders[materialIndex] = makeCollider;
-		WrappingModes[materialIndex] = wrappingMode;
 		MaterialPaths[materialIndex] = materialPath;
 	}
 
