@@ -7,12 +7,14 @@ using UnityEngine;
 public static class Host
 {
     public const float FrameTime = 1f / 30f;
+    static Action mouse;   // a mouse message for the next frame, sent inside it as under Unity
 
     public static void Frames(int n)
     {
         for (int i = 0; i < n && !Application.quitRequested; i++)
         {
-            Engine.Frame(FrameTime);
+            Engine.Frame(FrameTime, mouse);
+            mouse = null;
             Input.EndFrame();
         }
     }
@@ -58,7 +60,7 @@ public static class Host
     static void Send(string name, string message)
     {
         GameObject go = Need(name);
-        if (go != null) go.SendMessage(message);
+        if (go != null) mouse = () => go.SendMessage(message);
     }
 
     // A touch where the object stands on screen: a GUITexture's rect, else its point seen by the main camera.

@@ -63,6 +63,7 @@ public static partial class Scenes
         Label("LabelQuitting", new Vector3(-151.3f, 10, -7));
         Label("MissionName", new Vector3(98.7f, 14, -7));
         Label("ButtonSaveLevel", new Vector3(0, 5, -7));
+        Make("MenuCar", new Vector3(0, 2, -5), typeof(MeshRenderer), typeof(RotateObject));   // the turning showcase
         for (int m = 1; m <= 5; m++) Make("Mission" + m.ToString("00"), new Vector3(0, 0.03040562f, -10.5f), typeof(MeshRenderer));
         foreach (var screen in MenuScreens)
             for (int i = 0; i < screen.buttons.Length; i++) Button(screen.buttons[i], screen.buttons[i], Slot(screen.x, i));

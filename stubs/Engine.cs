@@ -19,8 +19,8 @@ namespace UnityEngine
 
         class Routine { public MonoBehaviour owner; public IEnumerator body; public float until; }
 
-        // Runs one frame of dt seconds (scaled by Time.timeScale).
-        public static void Frame(float dt)
+        // Runs one frame of dt seconds (scaled by Time.timeScale); input, if any, runs after Start, before Update.
+        public static void Frame(float dt, Action input = null)
         {
             inFrame = true;
             Time.frameCount++;
@@ -33,6 +33,7 @@ namespace UnityEngine
             GUI.drawn.Clear();
             foreach (MonoBehaviour b in Live())
                 if (!b.started && Runs(b)) { b.started = true; b.Call("Start"); }
+            if (input != null) input();
             foreach (MonoBehaviour b in Live())
                 if (b.started && Runs(b)) b.Call("Update");
             foreach (Routine r in routines.ToArray())
@@ -40,6 +41,7 @@ namespace UnityEngine
                 else if (Time.time >= r.until) Step(r);
             foreach (MonoBehaviour b in Live())
                 if (Runs(b)) b.Call("OnGUI");
+            GUI.pressed = null;   // a press that no button took is dropped
             foreach (MonoBehaviour b in Live())
             {
                 Camera cam = b.GetComponent<Camera>();

@@ -108,33 +108,34 @@ namespace UnityEngine
             return hitInfo.collider != null;
         }
 
-        // World-space box around the collider's eight corners.
+        // World-space box around the collider: its centre, and its scaled half-size's axes turned by the rotation.
         static void Bounds(Collider col, out Vector3 min, out Vector3 max)
         {
-            min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-            max = -min;
-            Vector3 c = col.localCenter, h = col.localSize * 0.5f;
-            for (int i = 0; i < 8; i++)
-            {
-                Vector3 p = col.transform.TransformPoint(c + new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z));
-                min = new Vector3(System.Math.Min(min.x, p.x), System.Math.Min(min.y, p.y), System.Math.Min(min.z, p.z));
-                max = new Vector3(System.Math.Max(max.x, p.x), System.Math.Max(max.y, p.y), System.Math.Max(max.z, p.z));
-            }
+            Transform t = col.transform;
+            Vector3 s = t.lossyScale, l = col.localCenter, h = col.localSize * 0.5f;
+            Quaternion q = t.rotation;
+            Vector3 c = t.position + q * new Vector3(l.x * s.x, l.y * s.y, l.z * s.z);
+            Vector3 a = q * new Vector3(h.x * s.x, 0, 0), b = q * new Vector3(0, h.y * s.y, 0), d = q * new Vector3(0, 0, h.z * s.z);
+            Vector3 e = new Vector3(System.Math.Abs(a.x) + System.Math.Abs(b.x) + System.Math.Abs(d.x),
+                System.Math.Abs(a.y) + System.Math.Abs(b.y) + System.Math.Abs(d.y), System.Math.Abs(a.z) + System.Math.Abs(b.z) + System.Math.Abs(d.z));
+            min = c - e;
+            max = c + e;
         }
 
         static bool Hits(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t)
         {
             float near = 0, far = float.MaxValue;
             t = 0;
-            float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, mins = { min.x, min.y, min.z }, maxs = { max.x, max.y, max.z };
             for (int i = 0; i < 3; i++)
             {
-                if (System.Math.Abs(ds[i]) < 1e-9f)
+                float os = i == 0 ? o.x : i == 1 ? o.y : o.z, ds = i == 0 ? d.x : i == 1 ? d.y : d.z;
+                float mins = i == 0 ? min.x : i == 1 ? min.y : min.z, maxs = i == 0 ? max.x : i == 1 ? max.y : max.z;
+                if (System.Math.Abs(ds) < 1e-9f)
                 {
-                    if (os[i] < mins[i] || os[i] > maxs[i]) return false;
+                    if (os < mins || os > maxs) return false;
                     continue;
                 }
-                float a = (mins[i] - os[i]) / ds[i], b = (maxs[i] - os[i]) / ds[i];
+                float a = (mins - os) / ds, b = (maxs - os) / ds;
                 if (a > b) { float s = a; a = b; b = s; }
                 near = System.Math.Max(near, a); far = System.Math.Min(far, b);
                 if (near > far) return false;

@@ -24,7 +24,7 @@ namespace UnityEngine
             }
         }
 
-        Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get
             {

@@ -3,40 +3,36 @@ using Xunit;
 
 public class EffectsTests
 {
-    public EffectsTests() { Engine.Reset(); }
-
-    static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(0.1f); }
-
     [Fact]
-    public void RotateObjectTurnsBySpeedTimesDeltaTimeAboutY()
+    public void MenuCarTurnsBySpeedTimesTimeAboutY()
     {
-        GameObject go = new GameObject("Sign");
-        go.AddComponent<RotateObject>().speed = 30;
-        Frames(5);
-        Vector3 e = go.transform.eulerAngles;
-        Assert.Equal(15f, e.y, 3);
-        Assert.Equal(0f, e.x, 3);
+        Play.Start();
+        Transform car = Play.Find("MenuCar").transform;
+        float y = car.eulerAngles.y;
+        Play.Seconds(1);
+        Assert.Equal(Play.Get<RotateObject>("MenuCar").speed, car.eulerAngles.y - y, 2);
+        Assert.Equal(0f, car.eulerAngles.x, 3);
     }
 
     [Fact]
-    public void RotationLightGrowsToMaxTurnsAtMinAndHoldsWhileOff()
+    public void SirenLightsGrowToMaxTurnAtMinAndHoldWhileOff()
     {
-        GameObject go = new GameObject("RotationLight1");
-        Renderer r = go.AddComponent<MeshRenderer>();
-        RotationLight light = go.AddComponent<RotationLight>();
-        light.minsize = 0.5f; light.maxsize = 1f; light.startsize = 0.5f; light.onoffspeed = 0.02f;
-        float max = 0, min = 10;
+        Play.Level(() => PlayerPrefs.SetInt("Difficulity", 3));
+        RotationLight light = Play.Find("Player").GetComponentsInChildren<RotationLight>()[0];
+        Play.Do("key h");
+        float max = -10, min = 10;
         for (int i = 0; i < 40; i++)
         {
-            Engine.Frame(0.1f);
-            max = System.Math.Max(max, go.transform.localScale.x);
-            if (max >= 1f) min = System.Math.Min(min, go.transform.localScale.x);
+            Host.Frames(1);
+            max = System.Math.Max(max, light.transform.localScale.x);
+            min = System.Math.Min(min, light.transform.localScale.x);
         }
-        Assert.InRange(max, 1f, 1.21f);     // grew past maxsize by at most one step, then turned
-        Assert.InRange(min, 0.29f, 0.5f);   // shrank to minsize, then turned again
-        r.enabled = false;
-        Vector3 held = go.transform.localScale;
-        Frames(5);
-        Assert.Equal(held, go.transform.localScale);
+        float step = light.onoffspeed * Host.FrameTime * 100;
+        Assert.InRange(max, light.maxsize, light.maxsize + step);   // grew past maxsize by at most one step, then turned
+        Assert.InRange(min, light.minsize - step, light.minsize);   // shrank to minsize, then turned
+        Play.Do("key h");
+        Vector3 held = light.transform.localScale;
+        Host.Frames(5);
+        Assert.Equal(held, light.transform.localScale);
     }
 }

@@ -117,6 +117,7 @@ public class MenuTests
         Assert.True(Play.Get<Renderer>("Level06").enabled);
         Assert.False(Play.Get<Renderer>("Level07").enabled);   // mission 2 has 6 levels
         Play.Do("click Level03");
+        Assert.Contains("Hint:", Play.Screen());          // drawn in the frame that loads the level
         Assert.Equal(2, PlayerPrefs.GetInt("LastMission"));
         Assert.Equal(3, PlayerPrefs.GetInt("LastLevel"));
         Assert.Equal("Game2Level3", Application.loadedLevelName);
@@ -182,9 +183,10 @@ public class MenuTests
         Play.Do("touch ButtonCredits");
         Assert.Equal(-51.3f, CameraX(), 3);
         Play.Find("Main Camera").transform.position = new Vector3(0, 10, -17);
+        TouchControl.LastTouch = System.DateTime.Now;
         Play.Do("touch ButtonHelp");        // within 50 ms of the last touch: ignored
         Assert.Equal(0f, CameraX(), 3);
-        System.Threading.Thread.Sleep(60);
+        TouchControl.LastTouch = System.DateTime.MinValue;
         Play.Do("touch ButtonHelp");
         Assert.Equal(-201.3f, CameraX(), 3);
     }

@@ -304,7 +304,7 @@ public class MissionTests
     public void PauseMenuResumesRestartsAndGoesToTheMenu()
     {
         MissionControl mc = Play.Level(Prefs3);
-        Play.Do("key escape");
+        Play.Do("button Resume", "key escape");   // a press that no button took is dropped, not kept for later
         Assert.Equal(0.0001f, Time.timeScale);
         Assert.Equal(0f, AudioListener.volume);
         Assert.Contains("button: Resume", Play.Screen());
