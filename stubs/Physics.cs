@@ -112,9 +112,8 @@ namespace UnityEngine
         static void Bounds(Collider col, out Vector3 min, out Vector3 max)
         {
             Transform t = col.transform;
-            Vector3 s = t.lossyScale, l = col.localCenter, h = col.localSize * 0.5f;
+            Vector3 s = t.lossyScale, h = col.localSize * 0.5f, c = t.TransformPoint(col.localCenter);
             Quaternion q = t.rotation;
-            Vector3 c = t.position + q * new Vector3(l.x * s.x, l.y * s.y, l.z * s.z);
             Vector3 a = q * new Vector3(h.x * s.x, 0, 0), b = q * new Vector3(0, h.y * s.y, 0), d = q * new Vector3(0, 0, h.z * s.z);
             Vector3 e = new Vector3(System.Math.Abs(a.x) + System.Math.Abs(b.x) + System.Math.Abs(d.x),
                 System.Math.Abs(a.y) + System.Math.Abs(b.y) + System.Math.Abs(d.y), System.Math.Abs(a.z) + System.Math.Abs(b.z) + System.Math.Abs(d.z));
