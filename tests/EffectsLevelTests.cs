@@ -31,12 +31,13 @@ public class EffectsLevelTests
     }
 
     [Fact]
-    public void SelectBoxTurnsWireframeOnBeforeItsCameraRenders()
+    public void SelectBoxDrawsWireframeOnlyWhileItsCameraRenders()
     {
         Play.Level(Prefs);
-        GL.wireframe = false;
-        Host.Frames(1);
+        Play.Find("SelectCamera").SendMessage("OnPreRender");
         Assert.True(GL.wireframe);
+        Host.Frames(1);
+        Assert.False(GL.wireframe);   // switched off again after its camera rendered
     }
 
     [Fact]

@@ -182,6 +182,7 @@ public class MissionTests
         Play.Do("move Bonus 5 0 55", "move Player 0 0 50", "frames 2", "enter Checkpoint1 Collider Base", "frames 6");
         Assert.Equal(0, mc.MissionStatus);
         Assert.StartsWith("1/2", mc.MissionDescription);
+        Assert.Null(Play.Find("Checkpoint1"));   // reported once, then gone
         mc = Play.Level(Prefs3, m => { TriggerEnter t = m.Checkpoints[0].GetComponent<TriggerEnter>(); t.ExpectedLoadQuantity = 1; t.ExpectedLoadName = "Bonus"; });
         Play.Do("move Player 0 0 50", "frames 2", "enter Checkpoint1 Collider Base", "frames 6");
         Assert.Equal("Load is not delivered to destination", mc.MissionDescription);
@@ -236,8 +237,10 @@ public class MissionTests
     public void EnemyContactsLowerEnemyHealthToCompletion()
     {
         MissionControl mc = Play.Level(Prefs3);
-        Play.Do("hit Player Enemy1 10");   // the player's hit (x6) and the enemy's own (x2)
-        Assert.Equal(100 - 80 * 0.04f, mc.EnemyHealthX, 3);
+        Play.Do("hit Enemy1 Cone 10");     // an enemy into anything but an enemy: no damage
+        Assert.Equal(100f, mc.EnemyHealthX);
+        Play.Do("hit Player Enemy1 10");   // the player's hit (x6); the enemy's own counts only against an enemy
+        Assert.Equal(100 - 60 * 0.04f, mc.EnemyHealthX, 3);
         Play.Do("hit Enemy1 Enemy2 1500");
         Assert.Equal(0f, mc.EnemyHealthX);
         Assert.Equal(1, mc.MissionStatus);
@@ -303,7 +306,8 @@ public class MissionTests
     [Fact]
     public void PauseMenuResumesRestartsAndGoesToTheMenu()
     {
-        MissionControl mc = Play.Level(Prefs3);
+        MissionControl mc = Play.Level(() => { Prefs3(); PlayerPrefs.SetInt("SoundSwitch", 0); });
+        Assert.Equal(0f, AudioListener.volume);   // sound switched off in the menu
         Play.Do("button Resume", "key escape");   // a press that no button took is dropped, not kept for later
         Assert.Equal(0.0001f, Time.timeScale);
         Assert.Equal(0f, AudioListener.volume);
@@ -312,6 +316,7 @@ public class MissionTests
         Play.Do("button Resume");
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(0, mc.MenuIndex);
+        Assert.Equal(0f, AudioListener.volume);
         Play.Do("touch _TouchPadBack", "button Restart");
         Play.Seconds(0.2f);
         Assert.Equal("Game1Level1", Application.loadedLevelName);

@@ -61,6 +61,14 @@ static class Play
         copy = null;
     }
 
+    // Runs the action as on a device whose locale writes decimals with a comma.
+    public static void InCommaLocale(System.Action action)
+    {
+        System.Globalization.CultureInfo old = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { action(); } finally { System.Globalization.CultureInfo.CurrentCulture = old; }
+    }
+
     public static void Seconds(float s) { Host.Frames((int)System.Math.Round(s / Host.FrameTime)); }
 
     // What the game printed while the action ran.

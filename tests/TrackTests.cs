@@ -73,6 +73,24 @@ public class TrackTests : System.IDisposable
     }
 
     [Fact]
+    public void TilesReadTheirCellsAlikeOnADecimalCommaLocale()
+    {
+        Track();
+        Vector3[] big = Part("Tile (big;houses;1950)", "WorldElementMat8").GetComponent<MeshFilter>().mesh.vertices;
+        Play.InCommaLocale(() => Track(wc => WorldConstructor.LastCellType = string.Empty));
+        Assert.Equal(big, Part("Tile (big;houses;1950)", "WorldElementMat8").GetComponent<MeshFilter>().mesh.vertices);
+    }
+
+    [Fact]
+    public void BuildGoesOnPastTheLastRoadSectionAndWithoutRoads()
+    {
+        string log = Play.Log(() => Track(wc => { wc.GenerationMode = 7; Tile("Tile (8041;b)").position = new Vector3(0, 0, 400); }));
+        Assert.DoesNotContain("Exception", log);
+        Track(wc => Object.DestroyImmediate(Play.Find("_Roads")));
+        Assert.Equal(1, Parts("Tile (8040;start)", "WorldElementMat21"));
+    }
+
+    [Fact]
     public void TileCornersFollowItsRotationAndWrappedUvFollowTheWorld()
     {
         Track();

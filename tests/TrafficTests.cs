@@ -127,6 +127,8 @@ public class TrafficTests
         Assert.DoesNotContain("Exception", log);
         Assert.True(chaser.target.throttleInput > 0);
         Assert.True(chaser.target.steerInput * chaser.transform.InverseTransformPoint(Play.Pos("Player")).x > 0);   // turns toward the player
+        chaser.targetVehicle = null;   // no target after the first 5 s: the chase waits
+        Assert.DoesNotContain("Exception", Play.Log(() => Host.Frames(2)));
     }
 
     [Fact]
@@ -162,6 +164,10 @@ public class TrafficTests
     {
         Play.Level(Prefs);
         Play.Find("Player").transform.position = new Vector3(57, 0, 100);
+        Play.Find("Player").transform.rotation = Quaternion.Euler(180, 0, 0);
+        Play.Seconds(3);
+        Play.Find("Player").transform.rotation = Quaternion.identity;
+        Host.Frames(1);                          // back on its wheels: the five seconds start again
         Play.Find("Player").transform.rotation = Quaternion.Euler(180, 0, 0);
         Play.Seconds(4);
         Assert.True(Play.Find("Player").transform.up.y < 0);
@@ -221,7 +227,12 @@ public class TrafficTests
     public void EnemyStandingForTenSecondsDiesAndEndsTheLevel()
     {
         MissionControl mc = Play.Level(Prefs);
-        Play.Get<Rigidbody>("EnemyCop").velocity = Vector3.zero;
+        Rigidbody rb = Play.Get<Rigidbody>("EnemyCop");
+        rb.velocity = Vector3.zero;
+        Play.Seconds(6);
+        rb.velocity = new Vector3(5, 0, 0);
+        Host.Frames(1);                    // it moved: the ten seconds start again
+        rb.velocity = Vector3.zero;
         Play.Seconds(9);
         Assert.Equal(100f, Play.Get<CopCar>("EnemyCop").Health);
         Play.Seconds(1.5f);

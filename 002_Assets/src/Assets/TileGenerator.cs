@@ -415,7 +415,7 @@ public class TileGenerator : MonoBehaviour
             Debug.LogError("Cannot find player on scene");
         }
 
-        Debug.Log("PLAYER SET " + player.name);
+        if (player != null) Debug.Log("PLAYER SET " + player.name);
 
 
         {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System;
 
 public class WorldGenerator:MonoBehaviour
@@ -98,9 +99,9 @@ public class WorldGenerator:MonoBehaviour
 			}
 		}
 		
-		Debug.LogError ("Template size "+Templates[0].width+" "+Templates[0].height+" "+SizeX+" "+SizeY);
 		if (Templates[0]!=null)
 		{
+			Debug.LogError ("Template size "+Templates[0].width+" "+Templates[0].height+" "+SizeX+" "+SizeY);
 			
 			for (int x=0;x<Templates[0].width;x++)
 			{
@@ -1276,9 +1277,9 @@ public class WorldGenerator:MonoBehaviour
 			sw.WriteLine (MainCamera.transform.position.x);
 			sw.WriteLine (MainCamera.transform.position.y);
 			sw.WriteLine (MainCamera.transform.position.z);
-			sw.WriteLine (MainCamera.transform.rotation.x);
-			sw.WriteLine (MainCamera.transform.rotation.y);
-			sw.WriteLine (MainCamera.transform.rotation.z);
+			sw.WriteLine (MainCamera.transform.rotation.eulerAngles.x);
+			sw.WriteLine (MainCamera.transform.rotation.eulerAngles.y);
+			sw.WriteLine (MainCamera.transform.rotation.eulerAngles.z);
 			sw.Close();
 		}
 	}
@@ -2000,15 +2001,15 @@ public class WorldGenerator:MonoBehaviour
 					
 					if (words[0]=="poly")
 					{
-						CellSource[CellIndex].Polys.Add(new PolySimple(int.Parse(words[1]),new Vector3(float.Parse(words[2]),float.Parse(words[3]),float.Parse(words[4])),new Vector3(float.Parse(words[5]),float.Parse(words[6]),float.Parse(words[7])),new Vector3(float.Parse(words[8]),float.Parse(words[9]),float.Parse(words[10])),new Vector3(float.Parse(words[11]),float.Parse(words[12]),float.Parse(words[13])),new Vector2(float.Parse(words[14]),float.Parse(words[15])),new Vector2(float.Parse(words[16]),float.Parse(words[17])),new Vector2(float.Parse(words[18]),float.Parse(words[19])),new Vector2(float.Parse(words[20]),float.Parse(words[21])),0,1,1,1,1,CellSource[CellIndex].ObjectSizeX,CellSource[CellIndex].ObjectSizeZ));
+						CellSource[CellIndex].Polys.Add(new PolySimple(int.Parse(words[1]),new Vector3(float.Parse(words[2],CultureInfo.InvariantCulture),float.Parse(words[3],CultureInfo.InvariantCulture),float.Parse(words[4],CultureInfo.InvariantCulture)),new Vector3(float.Parse(words[5],CultureInfo.InvariantCulture),float.Parse(words[6],CultureInfo.InvariantCulture),float.Parse(words[7],CultureInfo.InvariantCulture)),new Vector3(float.Parse(words[8],CultureInfo.InvariantCulture),float.Parse(words[9],CultureInfo.InvariantCulture),float.Parse(words[10],CultureInfo.InvariantCulture)),new Vector3(float.Parse(words[11],CultureInfo.InvariantCulture),float.Parse(words[12],CultureInfo.InvariantCulture),float.Parse(words[13],CultureInfo.InvariantCulture)),new Vector2(float.Parse(words[14],CultureInfo.InvariantCulture),float.Parse(words[15],CultureInfo.InvariantCulture)),new Vector2(float.Parse(words[16],CultureInfo.InvariantCulture),float.Parse(words[17],CultureInfo.InvariantCulture)),new Vector2(float.Parse(words[18],CultureInfo.InvariantCulture),float.Parse(words[19],CultureInfo.InvariantCulture)),new Vector2(float.Parse(words[20],CultureInfo.InvariantCulture),float.Parse(words[21],CultureInfo.InvariantCulture)),0,1,1,1,1,CellSource[CellIndex].ObjectSizeX,CellSource[CellIndex].ObjectSizeZ));
 					}
 					if (words[0]=="roadpoint")
 					{
 						int count=int.Parse(words[1]);
 						CellSource[CellIndex].CellTracks.Add(
 							new RoadPoint(int.Parse(words[1]),
-							              new Vector3(float.Parse(words[2]),float.Parse(words[3]),float.Parse(words[4])),
-							              new Vector3(float.Parse(words[5]),float.Parse(words[6]),float.Parse(words[7])),
+							              new Vector3(float.Parse(words[2],CultureInfo.InvariantCulture),float.Parse(words[3],CultureInfo.InvariantCulture),float.Parse(words[4],CultureInfo.InvariantCulture)),
+							              new Vector3(float.Parse(words[5],CultureInfo.InvariantCulture),float.Parse(words[6],CultureInfo.InvariantCulture),float.Parse(words[7],CultureInfo.InvariantCulture)),
 							              CellSource[CellIndex].ObjectSizeX,CellSource[CellIndex].ObjectSizeZ));
 					}
 				}
@@ -2682,7 +2683,6 @@ public class WorldGenerator:MonoBehaviour
 
 
 				CellsToAdd.RemoveAt(0);
-				i=0;
 				if (CellsToAdd.Count==0)
 				{
 					break;

@@ -20,7 +20,7 @@ public class RoadDriver : MonoBehaviour
 
         UnityEngine.Debug.Log(WorldRoadManager.PointsFrom.Count);
 
-        PosIndex = Random.Range(0, WorldRoadManager.PointsFrom.Count - 1);
+        PosIndex = Random.Range(0, WorldRoadManager.PointsFrom.Count);
 
         Vector3 NewDest = WorldRoadManager.PointsFrom[PosIndex];
         transform.position = NewDest;

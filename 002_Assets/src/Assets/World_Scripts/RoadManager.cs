@@ -141,7 +141,7 @@ public class RoadManager : MonoBehaviour
                 }
             }
 
-            if ((timer_count % 1000) == 0 && Time.timeSinceLevelLoad > 200)
+            if ((timer_count % 1000) == 0 && Time.timeSinceLevelLoad - timer > 200)
             {
                 UnityEngine.Debug.LogError("It tooks too long to create roads. Aborting at " + i + "/" + PointsTo.Count);
                 return;
@@ -150,8 +150,6 @@ public class RoadManager : MonoBehaviour
             if (NextPointCount[i] == 0)
             {
                 UnityEngine.Debug.LogError(i + " - cannot find next point " + NextPointCount[i] + " at location " + PointsTo[i]);
-
-                break;
             }
 
             timer_count += 1;

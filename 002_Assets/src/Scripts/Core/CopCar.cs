@@ -160,6 +160,7 @@ public class CopCar: MonoBehaviour {
 			GameObject objMain				= GameObject.Find("_Main");
 			if(objMain==null ) {
 				DebugLogError("Cannot find Main object");
+				return;
 			}
 			MissionManager					= objMain.GetComponent<MissionControl>();
 		}
@@ -360,6 +361,8 @@ public class CopCar: MonoBehaviour {
 				}
 				
 				
+			} else {
+				OnRoofCounter=0.0f;
 			}
 			
 			PlayerSpeed=GetComponent<Rigidbody>().velocity.magnitude;
@@ -410,8 +413,11 @@ public class CopCar: MonoBehaviour {
 					OnRoofCounter+=Time.smoothDeltaTime;
 					if (OnRoofCounter>=10.0f) {
 						Health=0;
+						OnRoofCounter=0.0f;
 						CheckEnemyHealth();
 					}
+				} else {
+					OnRoofCounter=0.0f;
 				}
 			}
 			
@@ -503,7 +509,7 @@ public class CopCar: MonoBehaviour {
 				}
 			}
 
-			if (Mode == 2)
+			if (Mode == 2 && targetVehicle!=null)
 			{
 				CurrPos=transform.position;
 				NextPos=targetVehicle.transform.position;
@@ -669,7 +675,7 @@ public class CopCar: MonoBehaviour {
 				if ( GetComponent<Rigidbody>().velocity.magnitude< MaxSpeed*SpeedFactor ) {
 					target.throttleInput=1;
 				}
-				target.throttleInput=1*Drive;
+				target.throttleInput*=Drive;
 
 				
             }

@@ -107,7 +107,9 @@ public class TriggerEnter : MonoBehaviour {
 												Debug.Log("Load delivered to destination: Distance="+Dist2);
 												if(mc.OnCheckpoint(trig.Step, trig.Text,trig.Function,trig.RequiresStop)==1)
 												{
+													 Destroy(this.gameObject);
 													 Debug.Log("Destroy(gameObject)");
+													 LastCollider=null;
 													 return;
 												 }
 											}

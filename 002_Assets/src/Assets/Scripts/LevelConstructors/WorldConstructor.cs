@@ -1,6 +1,7 @@
 using FyberPlugin;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -54,11 +55,11 @@ public class WorldConstructor : MonoBehaviour
 
 
         res = DateTime.Now - t1;
-        Debug.Log("Builded in: " + res.Milliseconds.ToString() + " ms");
+        Debug.Log("Builded in: " + ((int)res.TotalMilliseconds).ToString() + " ms");
 
         GameObject MainManager = GameObject.Find("_Main");
         MissionControl missioncontrol = MainManager.GetComponent<MissionControl>();
-        missioncontrol.SetLoadingTime(res.Milliseconds);
+        missioncontrol.SetLoadingTime((int)res.TotalMilliseconds);
 
         GameObject trackManager = GameObject.Find("_NewTrack");
         if (trackManager != null)
@@ -155,7 +156,7 @@ public class WorldConstructor : MonoBehaviour
             float FVal1 = source.z - 50.0f;
             if (FVal1 < MinPosY) MinPosY = FVal1;
             if (FVal1 > MaxPosY) MaxPosY = FVal1;
-            for (int n = 0; n < roadnodes.Count; n++)
+            for (int n = 0; n < roadnodes.Count - 2; n++)
             {
                 if (FVal1 >= roadkp[n] && FVal1 < roadkp[n + 1])
                 {
@@ -272,21 +273,21 @@ public class WorldConstructor : MonoBehaviour
                         if (itemInfo[0] == "poly")
                         {
                             Polys.Add(new PolySimple(int.Parse(itemInfo[1]),
-                                new Vector3(float.Parse(itemInfo[2]), float.Parse(itemInfo[3]), float.Parse(itemInfo[4])),
-                                new Vector3(float.Parse(itemInfo[5]), float.Parse(itemInfo[6]), float.Parse(itemInfo[7])),
-                                new Vector3(float.Parse(itemInfo[8]), float.Parse(itemInfo[9]), float.Parse(itemInfo[10])),
-                                new Vector3(float.Parse(itemInfo[11]), float.Parse(itemInfo[12]), float.Parse(itemInfo[13])),
-                                new Vector2(float.Parse(itemInfo[14]), float.Parse(itemInfo[15])),
-                                new Vector2(float.Parse(itemInfo[16]), float.Parse(itemInfo[17])),
-                                new Vector2(float.Parse(itemInfo[18]), float.Parse(itemInfo[19])),
-                                new Vector2(float.Parse(itemInfo[20]), float.Parse(itemInfo[21])),
+                                new Vector3(float.Parse(itemInfo[2], CultureInfo.InvariantCulture), float.Parse(itemInfo[3], CultureInfo.InvariantCulture), float.Parse(itemInfo[4], CultureInfo.InvariantCulture)),
+                                new Vector3(float.Parse(itemInfo[5], CultureInfo.InvariantCulture), float.Parse(itemInfo[6], CultureInfo.InvariantCulture), float.Parse(itemInfo[7], CultureInfo.InvariantCulture)),
+                                new Vector3(float.Parse(itemInfo[8], CultureInfo.InvariantCulture), float.Parse(itemInfo[9], CultureInfo.InvariantCulture), float.Parse(itemInfo[10], CultureInfo.InvariantCulture)),
+                                new Vector3(float.Parse(itemInfo[11], CultureInfo.InvariantCulture), float.Parse(itemInfo[12], CultureInfo.InvariantCulture), float.Parse(itemInfo[13], CultureInfo.InvariantCulture)),
+                                new Vector2(float.Parse(itemInfo[14], CultureInfo.InvariantCulture), float.Parse(itemInfo[15], CultureInfo.InvariantCulture)),
+                                new Vector2(float.Parse(itemInfo[16], CultureInfo.InvariantCulture), float.Parse(itemInfo[17], CultureInfo.InvariantCulture)),
+                                new Vector2(float.Parse(itemInfo[18], CultureInfo.InvariantCulture), float.Parse(itemInfo[19], CultureInfo.InvariantCulture)),
+                                new Vector2(float.Parse(itemInfo[20], CultureInfo.InvariantCulture), float.Parse(itemInfo[21], CultureInfo.InvariantCulture)),
                                 0, 1, 1, 1, 1));
 
                         }
                         else if (itemInfo[0] == "roadpoint")
                         {
                             int t = int.Parse(itemInfo[1]);
-                            CellTracks.Add(new RoadPoint(t, new Vector3(float.Parse(itemInfo[2]), float.Parse(itemInfo[3]), float.Parse(itemInfo[4])), new Vector3(float.Parse(itemInfo[5]), float.Parse(itemInfo[6]), float.Parse(itemInfo[7]))));
+                            CellTracks.Add(new RoadPoint(t, new Vector3(float.Parse(itemInfo[2], CultureInfo.InvariantCulture), float.Parse(itemInfo[3], CultureInfo.InvariantCulture), float.Parse(itemInfo[4], CultureInfo.InvariantCulture)), new Vector3(float.Parse(itemInfo[5], CultureInfo.InvariantCulture), float.Parse(itemInfo[6], CultureInfo.InvariantCulture), float.Parse(itemInfo[7], CultureInfo.InvariantCulture))));
                         }
                     }
                 }
@@ -459,6 +460,7 @@ public class WorldConstructor : MonoBehaviour
 
         GameObject newtrackmanager = GameObject.Find("_NewTrack");
         GameObject randomtrackmanager = GameObject.Find("_RandomTrack");
+        roadkp.Clear();
 
         if (newtrackmanager != null)
         {
@@ -573,10 +575,10 @@ public class WorldConstructor : MonoBehaviour
         }
 
         GameObject roadmanager = GameObject.Find("_Roads");
-        RoadManager rm = roadmanager.GetComponent<RoadManager>();
+        RoadManager rm = roadmanager != null ? roadmanager.GetComponent<RoadManager>() : null;
 
         int trackHasCollider = 0; // Optimization
-        if (rm.MakeRoadCollider == 1)
+        if (rm != null && rm.MakeRoadCollider == 1)
         {
             trackHasCollider = 1;
         }

@@ -16,7 +16,7 @@ public class EnemyDamage : MonoBehaviour
 			int contacts = 0;
 			for (int i = 0; i < collision.contacts.Length;i++)
 			{
-				if (collision.contacts[i].thisCollider.tag == "Enemy" || collision.contacts[i].otherCollider.tag == "Enemy")
+				if (collision.contacts[i].thisCollider.tag == "Enemy" && collision.contacts[i].otherCollider.tag == "Enemy")
 				{
 					contacts = 2;
 				}

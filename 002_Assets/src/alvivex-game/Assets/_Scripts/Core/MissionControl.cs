@@ -136,7 +136,8 @@ public class MissionControl : MonoBehaviour {
 	
 	private void UpdateSoundLevel()
 	{
-		SoundActive = GetBool ("SoundActive", true);
+		SoundActive = GetBool ("SoundSwitch", true);
+		SoundStatus = SoundActive ? 1 : 0;
 
 		Debug.Log ("Sound active: " + SoundActive);
 
@@ -1514,6 +1515,7 @@ public class MissionControl : MonoBehaviour {
 							}
 						}
 						
+						GUI.Label (new Rect(3,yoffset,500,100),s,BigTextStyle);
 						yoffset=yoffset+FontOffset;
 					}
 				}

@@ -7,4 +7,9 @@ public class SelectBox : MonoBehaviour
         GL.wireframe = true;
 
     }
+
+    void OnPostRender()
+    {
+        GL.wireframe = false;
+    }
 }
