@@ -42,7 +42,7 @@ public static class Host
             case "pref": Console.WriteLine(rest + " = " + (PlayerPrefs.HasKey(rest) ? PlayerPrefs.GetInt(rest).ToString() : "(none)")); return;
             case "show": Show(rest); return;
             case "move": Move(w); return;
-            case "hit": Hit(GameObject.Find(w[1]), GameObject.Find(w[2]), F(w[3])); break;
+            case "hit": if (w.Length < 4) { Console.WriteLine("hit A B SPEED"); return; } Hit(GameObject.Find(w[1]), GameObject.Find(w[2]), F(w[3])); break;
             case "enter": Trigger(w, "OnTriggerEnter"); break;
             case "exit": Trigger(w, "OnTriggerExit"); break;
             default: Console.WriteLine("unknown command: " + w[0]); return;

@@ -268,7 +268,7 @@ public class TextControl : MonoBehaviour
 				if(gonumb!=null)
 					gonumb.GetComponent<Renderer>().enabled = true;
 				if(go!=null)
-				if (((TextControl)(go.GetComponent(typeof(TextControl)))).materials.Length >= 3)
+				if (((TextControl)(go.GetComponent(typeof(TextControl)))).materials.Length >= 4)
 				{
 				if(i > MissionDemoLevels[MissionIndex])
 				{

@@ -63,7 +63,10 @@ public class MaterialBuffery
 		meshtriangleslist.Clear();
 		for (int i = 0; i < meshverticeslist.Count; i++)
 			meshtriangleslist.Add(i);
-		Mesh mesh = new Mesh();
+		Mesh mesh = meshFilter.mesh;
+		if (mesh == null)
+			mesh = new Mesh();
+		mesh.Clear();
 		mesh.SetVertices(meshverticeslist);
 		mesh.SetTriangles(meshtriangleslist, 0);
 		mesh.SetUVs(0, meshuvlist);
