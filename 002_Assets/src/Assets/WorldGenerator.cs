@@ -2132,8 +2132,8 @@ public class WorldGenerator:MonoBehaviour
         int cellx = 0;
         int cellz = 0;
 
-        cellx = (int)(x / ClusterSize);
-        cellz = (int)(z / ClusterSize);
+        cellx = x / ClusterSize;
+        cellz = z / ClusterSize;
         Clusters[cellx, cellz].Cells++;
 
         Frame[x, z] = (int)Time.timeSinceLevelLoad;// Added time for next object update
@@ -2464,8 +2464,8 @@ public class WorldGenerator:MonoBehaviour
 	//////////////////////////////////////////////////////////////////
 	void DeleteTile(int x,int z)
 	{
-		int cellx=(int)(x/ClusterSize);
-		int cellz=(int)(z/ClusterSize);
+		int cellx=x/ClusterSize;
+		int cellz=z/ClusterSize;
 		MaterialBuffery buff=null;
 		Clusters[cellx,cellz].Cells--;
         Status[x, z] = 0;

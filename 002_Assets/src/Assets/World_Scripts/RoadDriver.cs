@@ -9,7 +9,7 @@ public class RoadDriver : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        GameObject Roads = GameObject.Find("_Roads") as GameObject;
+        GameObject Roads = GameObject.Find("_Roads");
 
         if (Roads == null)
             UnityEngine.Debug.LogError("Cannot find Road object");

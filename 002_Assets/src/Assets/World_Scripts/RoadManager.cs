@@ -55,7 +55,7 @@ public class RoadManager : MonoBehaviour
 
         int timer_count = 0;
 
-		GameObject player = GameObject.Find("_Main") as GameObject;
+		GameObject player = GameObject.Find("_Main");
 
 		if (player == null)
 		{

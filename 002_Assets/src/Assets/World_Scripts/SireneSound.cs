@@ -12,7 +12,7 @@ public class SireneSound : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        fireTouchPad = GameObject.Find("_TouchPadSirene") as GameObject;
+        fireTouchPad = GameObject.Find("_TouchPadSirene");
 
         if (fireTouchPad == null)
         {
@@ -31,7 +31,7 @@ public class SireneSound : MonoBehaviour
         Debug.Log("WaitFindSireneButton");
         yield return new WaitForSeconds(0.1f);
 
-        fireTouchPad = GameObject.Find("_TouchPadSirene") as GameObject;
+        fireTouchPad = GameObject.Find("_TouchPadSirene");
     }
 
     void TurnRotationLights(bool Status)

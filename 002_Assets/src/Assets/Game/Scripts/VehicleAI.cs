@@ -67,7 +67,7 @@ public class VehicleAI : MonoBehaviour {
      double yc = 3 * (p3.z - (p4.z - p2.z) * alpha - (p2.z + ((p3.z - p1.z) * alpha))) - yd;
      double yb = p3.z - p2.z - yd -yc;
      
-     float t2=((float)t+0.2f);
+     float t2=t+0.2f;
      
      float posx = (float)(xb * t * t * t + xc * t * t + xd * t + p2.x);
      float posz = (float)(yb * t * t * t + yc * t * t + yd * t + p2.z);;
@@ -107,7 +107,7 @@ public class VehicleAI : MonoBehaviour {
      double yc = 3 * (p3.z - (p4.z - p2.z) * alpha - (p2.z + ((p3.z - p1.z) * alpha))) - yd;
      double yb = p3.z - p2.z - yd -yc;
      
-     float t2=((float)t+0.2f);
+     float t2=t+0.2f;
      
      float posx = (float)(xb * t * t * t + xc * t * t + xd * t + p2.x);
      float posz = (float)(yb * t * t * t + yc * t * t + yd * t + p2.z);;

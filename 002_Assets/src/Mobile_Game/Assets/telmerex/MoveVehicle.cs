@@ -10,7 +10,7 @@ public class MoveVehicle : MonoBehaviour
 
 	void Start()
 	{
-		GameObject player = GameObject.Find ("_Main") as GameObject;
+		GameObject player = GameObject.Find ("_Main");
 		Debug.Log ("Got player:" + player.name);
 		myMS = (MissionControl)player.GetComponent ("MissionControl");
 

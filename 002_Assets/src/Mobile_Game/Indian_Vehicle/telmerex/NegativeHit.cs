@@ -11,7 +11,7 @@ public class NegativeHit : MonoBehaviour {
 		if(collision.gameObject.tag == "Player") 
 		{
 			// Score need to update
-			GameObject player = GameObject.Find ("_Main") as GameObject;
+			GameObject player = GameObject.Find ("_Main");
 			MissionControl myMissionControl = (MissionControl)player.GetComponent( "MissionControl");
 
 			if (IsHitted == 0) {

@@ -7,7 +7,7 @@ public class ObjectToMissionControl : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		MainObject = GameObject.Find ("_Main") as GameObject;
+		MainObject = GameObject.Find ("_Main");
 
 		if (MainObject != null)
 		    MainMissionControl = (MissionControl)MainObject.GetComponent( "MissionControl");

@@ -33,7 +33,7 @@ public class PlayerDamage : MonoBehaviour {
 		if (this.gameObject.tag == "Player") {
 
 			// Load data
-			GameObject player = GameObject.Find ("_Main") as GameObject;
+			GameObject player = GameObject.Find ("_Main");
 
 			if (player == null)
 				return;

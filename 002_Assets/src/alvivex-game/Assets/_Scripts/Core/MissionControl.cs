@@ -1255,7 +1255,7 @@ public class MissionControl : MonoBehaviour {
 			else
 			{
 				MissionDescription=this.gameObject.name;
-				MessageTime=GameTime+(int)(2+(MissionDescription.Length/20));
+				MessageTime=GameTime+2+(MissionDescription.Length/20);
 			}
 
 			this.gameObject.name="_Main";
