@@ -2253,7 +2253,7 @@ public class WorldGenerator:MonoBehaviour
 				{
 					if (CreateObjects==1)
 					{
-						float angl=90-Mathf.Atan2(M0.z-M1.z,M0.x-M1.x)*180/3.1415927f;
+						float angl=90-Mathf.Atan2(M0.z-M1.z,M0.x-M1.x)*180/Mathf.PI;
 						GameObject gg = null;
 						
 						

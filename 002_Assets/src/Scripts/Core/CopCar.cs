@@ -388,7 +388,7 @@ public class CopCar: MonoBehaviour {
 						float enemyDist=Vector3.Distance(transform.position,Cars[i].transform.position);
 						if (enemyDist<NearestEnemyDistance) {
 							NearestEnemyDistance=enemyDist;
-							NearestEnemyAngle=Mathf.Atan2(Cars[i].transform.position.z-transform.position.z,Cars[i].transform.position.x-transform.position.x)*180.0f/3.1415927f+MissionControl.MainCameraObjectEulerY-90.0f;
+							NearestEnemyAngle=Mathf.Atan2(Cars[i].transform.position.z-transform.position.z,Cars[i].transform.position.x-transform.position.x)*180.0f/Mathf.PI+MissionControl.MainCameraObjectEulerY-90.0f;
 						}
 					}
 				}	

@@ -23,7 +23,7 @@ public class ObjectToMissionControl : MonoBehaviour {
 			// Update Angle
 			// Atan( (-fwd.x) / (-fwd.z) )
 
-			float a = Mathf.Atan2(-gameObject.transform.forward.x , -gameObject.transform.forward.z ) * 180f / 3.1415927f;
+			float a = Mathf.Atan2(-gameObject.transform.forward.x , -gameObject.transform.forward.z )  * 180f / Mathf.PI;
 			if( a < 0 ) a = 360 + a;
 
 			MainMissionControl.UpdatePlayerAngle( a);
