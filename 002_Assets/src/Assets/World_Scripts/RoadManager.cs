@@ -55,15 +55,15 @@ public class RoadManager : MonoBehaviour
 
         int timer_count = 0;
 
-		GameObject player = GameObject.Find("_Main");
+		GameObject mainObject = GameObject.Find("_Main");
 
-		if (player == null)
+		if (mainObject == null)
 		{
 			Debug.LogError("Cannot find Main object");
 			return;
 		}
 
-		MissionManager = (MissionControl)player.GetComponent("MissionControl");
+		MissionManager = (MissionControl)mainObject.GetComponent("MissionControl");
 
 		string FileName = "tracks/roads";
 
@@ -75,17 +75,17 @@ public class RoadManager : MonoBehaviour
         {
             UnityEngine.Debug.LogError("RoadManager::LOAD FROM CACHE:" + FileName );
 
-            Object sprite = Resources.Load(FileName, typeof(TextAsset));
+            Object asset = Resources.Load(FileName, typeof(TextAsset));
 
-            if (sprite == null)
+            if (asset == null)
             {
                 Debug.LogError("Road tracks resource is null: " + FileName);
                 return;
             }
 
-            TextAsset bytes = (TextAsset)sprite;
+            TextAsset textAsset = (TextAsset)asset;
 
-            StringReader sr = new StringReader(bytes.text);
+            StringReader sr = new StringReader(textAsset.text);
 
             int PointsCount = int.Parse(sr.ReadLine());
 

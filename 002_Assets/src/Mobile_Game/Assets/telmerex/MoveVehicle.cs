@@ -10,9 +10,9 @@ public class MoveVehicle : MonoBehaviour
 
 	void Start()
 	{
-		GameObject player = GameObject.Find ("_Main");
-		Debug.Log ("Got player:" + player.name);
-		myMS = (MissionControl)player.GetComponent ("MissionControl");
+		GameObject mainObject = GameObject.Find ("_Main");
+		Debug.Log ("Got player:" + mainObject.name);
+		myMS = (MissionControl)mainObject.GetComponent ("MissionControl");
 
 	}
 	// Update is called once per frame

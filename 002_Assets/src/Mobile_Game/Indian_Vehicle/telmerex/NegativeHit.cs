@@ -11,8 +11,8 @@ public class NegativeHit : MonoBehaviour {
 		if(collision.gameObject.tag == "Player") 
 		{
 			// Score need to update
-			GameObject player = GameObject.Find ("_Main");
-			MissionControl myMissionControl = (MissionControl)player.GetComponent( "MissionControl");
+			GameObject mainObject = GameObject.Find ("_Main");
+			MissionControl myMissionControl = (MissionControl)mainObject.GetComponent( "MissionControl");
 
 			if (IsHitted == 0) {
 				IsHitted = 1;

@@ -33,12 +33,12 @@ public class PlayerDamage : MonoBehaviour {
 		if (this.gameObject.tag == "Player") {
 
 			// Load data
-			GameObject player = GameObject.Find ("_Main");
+			GameObject mainObject = GameObject.Find ("_Main");
 
-			if (player == null)
+			if (mainObject == null)
 				return;
 
-			MissionControl myMissionControl = (MissionControl)player.GetComponent ("MissionControl");
+			MissionControl myMissionControl = (MissionControl)mainObject.GetComponent ("MissionControl");
 
 			print ("ttt (" + collision.contacts.Length + ")" + collision.impactForceSum + " :::: " + this.gameObject.name + "(" + gameObject.tag + ") to " + collision.gameObject.name +
 			" (" + collision.gameObject.tag + ") " + collision.relativeVelocity.magnitude);

@@ -1572,14 +1572,14 @@ public class MissionControl : MonoBehaviour {
 						StartCoroutine(ReplayNow());
 					}
 
-					string NextOrQui="Menu";
+					string NextOrMenu="Menu";
 
 					if(MissionStatus==1)
 					{
-						NextOrQui="Next";
+						NextOrMenu="Next";
 					}
 
-					if (GUI.Button(new Rect(Screen.width*(0.6f-Diff)+LocalOffset,Screen.height*(0.42f-Diff),Screen.width*2*Diff,Screen.width*2*Diff), NextOrQui,MenuButtonStyle))
+					if (GUI.Button(new Rect(Screen.width*(0.6f-Diff)+LocalOffset,Screen.height*(0.42f-Diff),Screen.width*2*Diff,Screen.width*2*Diff), NextOrMenu,MenuButtonStyle))
 					{
 						PlayerIsAlive=2;
 						AudioListener.volume=0;
