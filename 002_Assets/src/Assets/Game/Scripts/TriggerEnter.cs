@@ -84,7 +84,6 @@ public class TriggerEnter : MonoBehaviour {
 										AudioSource.PlayClipAtPoint(Sound, Camera.main.transform.position);
 									}
 									SoundPlayed=true;
-										GameObject go3=GameObject.Find("_Main");
 										Debug.Log("Trigger event OnCheckpoint("+trig.Step+")");
 									if(ExpectedLoadQuantity==0)
 									{

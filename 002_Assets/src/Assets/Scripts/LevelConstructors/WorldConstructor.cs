@@ -713,11 +713,7 @@ public class WorldConstructor : MonoBehaviour
         WorldTracks.Clear();
         RoadCenterPoints.Clear();
 
-        int Counter = 0;
-
-        int addTextureType = wc.GenerationMode;
-
-        int generate_mode = addTextureType;
+        int generate_mode = wc.GenerationMode;
 
         Transform[] walls = world.GetComponentsInChildren<Transform>();
         SortedList<string, Transform> sortedwalls = new SortedList<string, Transform>();
