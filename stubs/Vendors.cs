@@ -1,7 +1,7 @@
 // Stand-ins for the asset-store and vendor packages the scripts use, which cannot be had here:
 // EVP (Edy's Vehicle Physics: the vehicle's inputs and the camera's modes, no simulation),
 // Heyzap (ads: an ad is available after Fetch, Show logs and uses it up; no network),
-// FyberPlugin (only the namespace is imported) and Boo.Lang.Runtime (UnityScript's string "+" and unboxing).
+// FyberPlugin (only the namespace is imported) and Boo.Lang.Runtime (UnityScript's unboxing).
 using UnityEngine;
 
 namespace EVP
@@ -66,9 +66,6 @@ namespace Boo.Lang.Runtime
 {
     public static class RuntimeServices
     {
-        public static string op_Addition(string lhs, string rhs) { return lhs + rhs; }
-        public static string op_Addition(string lhs, object rhs) { return lhs + rhs; }
-        public static string op_Addition(object lhs, string rhs) { return lhs + rhs; }
         public static int UnboxInt32(object value) { return System.Convert.ToInt32(value); }
     }
 }

@@ -57,19 +57,19 @@ public class TextControl : MonoBehaviour
 		UpdateHelp();
 		GetComponent<Renderer>().material.color = Color.white;
 		
-		Debug.Log(RuntimeServices.op_Addition("Start: ", IsLevelSelected));
+		Debug.Log("Start: " + IsLevelSelected);
 		
 		GameObject go;
 		if(IsLevelSelected == 1)
 		{
 			go = null;
-			Debug.Log(RuntimeServices.op_Addition("MissionIndex: ", MissionIndex));
+			Debug.Log("MissionIndex: " + MissionIndex);
 			go = GameObject.Find("Mission01");
 			go.transform.localPosition = new Vector3(0, 0.03040562f, -10.5f);
 			go.transform.localScale = new Vector3(0.2777778f, 0.4315991f, 1);			
 			if(MissionIndex<1)
 				MissionIndex= MissionCount;
-			go = GameObject.Find(RuntimeServices.op_Addition("Mission", MissionIndex.ToString("00")));
+			go = GameObject.Find("Mission" + MissionIndex.ToString("00"));
 			if(go == null)
 				Debug.Log("cannot find menu object");
 			go.transform.localPosition = new Vector3(0.03599421f, 0.06247282f, 0.5000001f);
@@ -154,12 +154,12 @@ public class TextControl : MonoBehaviour
 			yPos = 0.10651f;
 		if(MenuControlType == 3)
 			yPos = -0.05202f;
-		Debug.Log(RuntimeServices.op_Addition("MenuControlType ", MenuControlType));
+		Debug.Log("MenuControlType " + MenuControlType);
 		GameObject obj = null;
 		obj = GameObject.Find("ControlSelect");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
 
-		Debug.Log(RuntimeServices.op_Addition("Main Menu Sound ", SoundStatus));
+		Debug.Log("Main Menu Sound " + SoundStatus);
 		obj = null;
 		obj = GameObject.Find("SoundSwitch");
 		TextMesh label = (TextMesh)(obj.GetComponent(typeof(TextMesh)));
@@ -167,7 +167,7 @@ public class TextControl : MonoBehaviour
 			label.text = "Sound OFF";
 		if(obj != null && SoundStatus==1)
 			label.text = "Sound ON";
-		Debug.Log(RuntimeServices.op_Addition("Main Menu Sound text", label.text));		
+		Debug.Log("Main Menu Sound text" + label.text);		
 	}
 
     public virtual void UpdateSelectPos2()
@@ -179,7 +179,7 @@ public class TextControl : MonoBehaviour
 			yPos = 0.1652708f;
 		if(VisRange == 3)
 			yPos = 0.04464798f;
-		Debug.Log(RuntimeServices.op_Addition("VisRange ", VisRange));
+		Debug.Log("VisRange " + VisRange);
 		GameObject obj = null;
 		obj = GameObject.Find("ControlSelect2");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
@@ -194,7 +194,7 @@ public class TextControl : MonoBehaviour
 			yPos = 0.10651f;
 		if(Difficulity == 3)
 			yPos = -0.0520256f;
-		Debug.Log(RuntimeServices.op_Addition("Difficulity ", Difficulity));
+		Debug.Log("Difficulity " + Difficulity);
 		GameObject obj = null;
 		obj = GameObject.Find("ControlSelect3");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
@@ -207,7 +207,7 @@ public class TextControl : MonoBehaviour
 			yPos = 0.10651f;
 		if(Units == 1)
 			yPos = -0.0520256f;
-		Debug.Log(RuntimeServices.op_Addition("Units ", Units));
+		Debug.Log("Units " + Units);
 		GameObject obj = null;
 		obj = GameObject.Find("ControlSelect4");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
@@ -240,7 +240,7 @@ public class TextControl : MonoBehaviour
 				PlayerPrefs.SetInt("LastMission", RuntimeServices.UnboxInt32(Mission));
 				PlayerPrefs.SetInt("LastLevel", Level);
 				
-				string str = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(GameName, Mission), "Level"), Level);
+				string str = GameName + Mission + "Level" + Level;
 				Debug.Log(str);
 				IsLevelSelected = 1;
 				Application.LoadLevel(str);
@@ -251,7 +251,7 @@ public class TextControl : MonoBehaviour
 		GameObject go = null;		
 		GameObject gonumb = null;
 		
-		string missionId = RuntimeServices.op_Addition("Mission", MissionIndex.ToString("00"));
+		string missionId = "Mission" + MissionIndex.ToString("00");
 		ReachedLevel = PlayerPrefs.GetInt (missionId, 1);
 		if (ReachedLevel<1)
 			ReachedLevel = 1;
@@ -259,12 +259,12 @@ public class TextControl : MonoBehaviour
 			ReachedLevel = 10;
 		for(int i = 1; i<=9; i++)
 		{
-			string LevelName = RuntimeServices.op_Addition("Level", i.ToString("00"));
+			string LevelName = "Level" + i.ToString("00");
 			go = GameObject.Find(LevelName);
 			if(i <= MissionTotalLevels[MissionIndex])
 			{
 				go.GetComponent<Renderer>().enabled = true;
-				gonumb = GameObject.Find(RuntimeServices.op_Addition("NumberLevel", i.ToString()));
+				gonumb = GameObject.Find("NumberLevel" + i.ToString());
 				if(gonumb!=null)
 					gonumb.GetComponent<Renderer>().enabled = true;
 				if(go!=null)
@@ -291,7 +291,7 @@ public class TextControl : MonoBehaviour
 			else
 			{
 				go.GetComponent<Renderer>().enabled = false;
-				gonumb = GameObject.Find(RuntimeServices.op_Addition("NumberLevel", i.ToString()));
+				gonumb = GameObject.Find("NumberLevel" + i.ToString());
 				if(gonumb!=null)
 					gonumb.GetComponent<Renderer>().enabled = false;
 			}
@@ -390,7 +390,7 @@ public class TextControl : MonoBehaviour
 			
 			for(i = 0; i<=MissionCount; i++)
 			{
-				string missionId = RuntimeServices.op_Addition("Mission", i.ToString("00"));
+				string missionId = "Mission" + i.ToString("00");
 				PlayerPrefs.SetInt(missionId, 1);
 			}
 			UpdateLevelIcons();
@@ -581,7 +581,7 @@ public class TextControl : MonoBehaviour
 			LastLevel=PlayerPrefs.GetInt("LastLevel", 0);
 			go = GameObject.Find("ButtonSaveLevel");
 			TextMesh label = ((TextMesh)(go.GetComponent(typeof(TextMesh))));
-			label.text = RuntimeServices.op_Addition("Some string ", LastLevel.ToString());
+			label.text = "Some string " + LastLevel.ToString();
 		}
 		
 		else if (ButtonFunction == "PrefsSave"){
@@ -590,14 +590,14 @@ public class TextControl : MonoBehaviour
 		}
 		
 		else if (ButtonFunction == "MissionPlus"){
-			go = GameObject.Find(RuntimeServices.op_Addition("Mission", MissionIndex.ToString("00")));
+			go = GameObject.Find("Mission" + MissionIndex.ToString("00"));
 			go.transform.localPosition = new Vector3(0, 0.03040562f, -10.5f);
 			go.transform.localScale = new Vector3(0.2777778f, 0.4315991f, 1);
 			
 			MissionIndex++;
 			if(MissionIndex>MissionCount)
 				MissionIndex=1;
-			go = GameObject.Find(RuntimeServices.op_Addition("Mission", MissionIndex.ToString("00")));
+			go = GameObject.Find("Mission" + MissionIndex.ToString("00"));
 			if(go == null)
 				Debug.Log("cannot find menu object");
 			go.transform.localPosition = new Vector3(0.03599421f, 0.06247282f, 0.5000001f);
@@ -606,14 +606,14 @@ public class TextControl : MonoBehaviour
 		}
 		
 		else if (ButtonFunction == "MissionMinus"){
-			go = GameObject.Find(RuntimeServices.op_Addition("Mission", MissionIndex.ToString("00")));
+			go = GameObject.Find("Mission" + MissionIndex.ToString("00"));
 			go.transform.localPosition = new Vector3(0, 0.03040562f, -10.5f);
 			go.transform.localScale = new Vector3(0.2777778f, 0.4315991f, 1);
 			
 			MissionIndex--;
 			if(MissionIndex<1)
 				MissionIndex=MissionCount;
-			go = GameObject.Find(RuntimeServices.op_Addition("Mission", MissionIndex.ToString("00")));
+			go = GameObject.Find("Mission" + MissionIndex.ToString("00"));
 			if(go == null)
 				Debug.Log("cannot find menu object");
 			go.transform.localPosition = new Vector3(0.03599421f, 0.06247282f, 0.5000001f);
@@ -723,16 +723,16 @@ public class TextControl : MonoBehaviour
 		else if(HelpNote == 17)
 			helpText.HelpText = "Check for game updates and new games at Google Play";
 		else if(HelpNote == 18)
-			helpText.HelpText = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(SystemInfo.deviceModel, " / "), SystemInfo.deviceType), "\nGPU:"), SystemInfo.graphicsDeviceName), " Mem: "), SystemInfo.graphicsMemorySize), "MB "), SystemInfo.graphicsPixelFillrate), "MPix/s\nCPU:"), SystemInfo.processorCount), " x "), SystemInfo.processorType);
+			helpText.HelpText = SystemInfo.deviceModel + " / " + SystemInfo.deviceType + "\nGPU:" + SystemInfo.graphicsDeviceName + " Mem: " + SystemInfo.graphicsMemorySize + "MB " + SystemInfo.graphicsPixelFillrate + "MPix/s\nCPU:" + SystemInfo.processorCount + " x " + SystemInfo.processorType;
 		else if(HelpNote == 19)
 			helpText.HelpText = "Enjoy the game!";
 		else
 			helpText.HelpText = "?";
 		
 		if(HelpMode==1)//if menu - show only note
-			helpText.HelpText = RuntimeServices.op_Addition("Hint:\n", helpText.HelpText);
+			helpText.HelpText = "Hint:\n" + helpText.HelpText;
 		else
-			helpText.HelpText = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(HelpNote, "/"), HelpNotesNum), "\n"), helpText.HelpText);
+			helpText.HelpText = HelpNote + "/" + HelpNotesNum + "\n" + helpText.HelpText;
 		}
 	}
 	public virtual void  Main (){}
