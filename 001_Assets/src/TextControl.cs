@@ -93,8 +93,7 @@ public class TextControl : MonoBehaviour
 		UpdateSelectPos3();
 		UpdateSelectPos4();
 		
-		GameObject obj = null;
-		obj = GameObject.Find("_Main");
+		GameObject obj = GameObject.Find("_Main");
 		if(obj!=null)
 			GameName = ((MenuCore)(obj.GetComponent(typeof(MenuCore)))).GameName;
 		if(GameName == "Bus")
@@ -155,12 +154,10 @@ public class TextControl : MonoBehaviour
 		if(MenuControlType == 3)
 			yPos = -0.05202f;
 		Debug.Log("MenuControlType " + MenuControlType);
-		GameObject obj = null;
-		obj = GameObject.Find("ControlSelect");
+		GameObject obj = GameObject.Find("ControlSelect");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
 
 		Debug.Log("Main Menu Sound " + SoundStatus);
-		obj = null;
 		obj = GameObject.Find("SoundSwitch");
 		TextMesh label = (TextMesh)(obj.GetComponent(typeof(TextMesh)));
 		if(obj != null && SoundStatus==0)
@@ -180,8 +177,7 @@ public class TextControl : MonoBehaviour
 		if(VisRange == 3)
 			yPos = 0.04464798f;
 		Debug.Log("VisRange " + VisRange);
-		GameObject obj = null;
-		obj = GameObject.Find("ControlSelect2");
+		GameObject obj = GameObject.Find("ControlSelect2");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
 	}
 	
@@ -195,8 +191,7 @@ public class TextControl : MonoBehaviour
 		if(Difficulity == 3)
 			yPos = -0.0520256f;
 		Debug.Log("Difficulity " + Difficulity);
-		GameObject obj = null;
-		obj = GameObject.Find("ControlSelect3");
+		GameObject obj = GameObject.Find("ControlSelect3");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
 	}
 	
@@ -208,8 +203,7 @@ public class TextControl : MonoBehaviour
 		if(Units == 1)
 			yPos = -0.0520256f;
 		Debug.Log("Units " + Units);
-		GameObject obj = null;
-		obj = GameObject.Find("ControlSelect4");
+		GameObject obj = GameObject.Find("ControlSelect4");
 		obj.transform.localPosition = new Vector3(0.4098549f, yPos, 1f);
 	}
 	
@@ -231,8 +225,7 @@ public class TextControl : MonoBehaviour
 	public virtual void  LoadLevel (object Mission, int Level){
 		if(Level<=ReachedLevel)
 			if (VersionType == 2 || VersionType == 3 || VersionType == 1 && Level<=MissionDemoLevels[RuntimeServices.UnboxInt32(Mission)]){				
-				GameObject go = null;
-				go = GameObject.Find("Main Camera");
+				GameObject go = GameObject.Find("Main Camera");
 				go.transform.position = new Vector3(-101.3f, 10f, -17f);
 				HelpMode = 1;
 				HelpNote = UnityEngine.Random.Range(2,HelpNotesNum-3); //show randon tip from specified fixed tips
@@ -300,15 +293,13 @@ public class TextControl : MonoBehaviour
 	}
 	
 	public virtual void  ShowMissionName (){
-		GameObject label = null;
-		label = GameObject.Find("MissionName");
+		GameObject label = GameObject.Find("MissionName");
 		TextMesh textlabel = ((TextMesh)(label.GetComponent(typeof(TextMesh))));
 		textlabel.text = MissionNames[MissionIndex];
 	}
 	
 	public virtual IEnumerator PerformExit (){
-		GameObject go = null;
-		go = GameObject.Find("Main Camera");		
+		GameObject go = GameObject.Find("Main Camera");		
 		go.transform.position = new Vector3(-151.3f, 10f, -17f);
 		yield return new WaitForSeconds(1);		
 		Application.Quit();
@@ -681,8 +672,7 @@ public class TextControl : MonoBehaviour
 		
 	}
 	public virtual void  UpdateHelp (){
-		GameObject go = null;
-		go = GameObject.Find("Game");
+		GameObject go = GameObject.Find("Game");
 		DisplayText helpText = (DisplayText)(go.GetComponent(typeof(DisplayText)));
 		if(HelpNote == 0)
 			helpText.HelpText = string.Empty;
